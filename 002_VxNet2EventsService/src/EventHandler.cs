@@ -8,8 +8,7 @@ using VxNet2Events.Common;
 using VxNet2Events.Common.LogHelper;
 using VxNet2Events.Common.Properties;
 using VxSdkNet;
-using VxSdkNet.Filters;
-using VxSdkNet.Results;
+using static VxSdkNet.Results;
 
 namespace VxNet2Events.Service
 {
@@ -472,12 +471,12 @@ namespace VxNet2Events.Service
 
             var result = _vxSystem.Login(_config.VxServerInfo.Username,
                                          _config.VxServerInfo.Password);
-            // SecurityChallenge is treated as a successful login, the same as ConnectionSuccess.
+            // GraceLicense is treated as a successful login, the same as Success.
             // Any other result disposes the system so _vxSystem stays null.
             switch (result)
             {
-                case Value.ConnectionSuccess:
-                case Value.SecurityChallenge:
+                case Value.Success:
+                case Value.GraceLicense:
                     Log.Info(Resources.VxLoggedInMessage);
                     return true;
 
