@@ -1,8 +1,10 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using GalaSoft.MvvmLight.Command;
+using Pelco.Phoenix.Common.Commands;
 using Pelco.Phoenix.Common.Dialogs;
 using Pelco.Phoenix.Common.Interfaces;
 using VxNet2Events.Common;
@@ -10,38 +12,71 @@ using VxNet2Events.Common.Properties;
 
 namespace VxNet2Events.Config
 {
+    /// <summary>
+    /// Interaction logic for EditWindow.xaml
+    /// </summary>
     public partial class EditWindow : LargeHighVisibilityDialog, INotifyPropertyChanged
     {
-        private bool _monitorAllEnabled;
         private ObservableCollection<INet2ObjectModel> _objectCollection;
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="EditWindow"/> class.
+        /// Binds to an empty list, so MonitorAllEnabled starts out true.
         /// </summary>
-        public EditWindow(
-            ObservableCollection<INet2ObjectModel> objectCollection,
-            bool isDoorConfig,
-            bool monitorAllEnabled)
+        public EditWindow()
+        {
+            InitializeComponent();
+            CheckAllCheckChangedCommand = new StrongActionRelayCommand(ExecuteCheckAllChecked);
+            UnCheckCheckChangedCommand = new StrongActionRelayCommand(ExecuteCheckAllUnChecked);
+            DataContext = new ObservableCollection<INet2ObjectModel>();
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="EditWindow"/> class.
+        /// isDoor sets the title, the header texts and the first column heading. It also hides the
+        /// description column for doors and shows it for events.
+        /// </summary>
+        public EditWindow(ObservableCollection<INet2ObjectModel> list, bool isDoor, bool monitorAll)
         {
             _objectCollection = new ObservableCollection<INet2ObjectModel>();
 
             // Assigning through the properties raises PropertyChanged, but no handler is attached
             // yet inside the constructor.
-            ObjectCollection = objectCollection;
-            MonitorAllEnabled = monitorAllEnabled;
+            ObjectCollection = list;
 
-            // Door and event modes share this dialog; only the header texts depend on
-            // isDoorConfig.
-            HeaderText = isDoorConfig ? Resources.EditDoorsHeader : Resources.EditEventsHeader;
-            HeaderMessage = isDoorConfig ? Resources.EditDoorsMessage : Resources.EditEventsMessage;
+            // Door and event modes share this dialog; the header texts, the title and the columns
+            // depend on isDoor.
+            HeaderText = isDoor ? Common.Properties.Resources.EditDoorsHeader : Common.Properties.Resources.EditEventsHeader;
+            HeaderMessage = isDoor ? Common.Properties.Resources.EditDoorsMessage : Common.Properties.Resources.EditEventsMessage;
 
             // The dialog to close arrives as the command parameter rather than being captured
             // here.
             ExitCommand = new RelayCommand<ICloseable>(ExecuteExitCommand);
+            CheckAllCheckChangedCommand = new StrongActionRelayCommand(ExecuteCheckAllChecked);
+            UnCheckCheckChangedCommand = new StrongActionRelayCommand(ExecuteCheckAllUnChecked);
 
             // Runs after the properties are set, so anything the XAML reads while loading sees the
             // initial values.
             InitializeComponent();
+            if (isDoor)
+            {
+                Title = "Edit doors";
+                DataGridColHeading.Header = "Door";
+                DataGridDescriptionCol.Visibility = System.Windows.Visibility.Collapsed;
+            }
+            else
+            {
+                Title = "Edit events";
+                DataGridColHeading.Header = "Event";
+                DataGridDescriptionCol.Visibility = System.Windows.Visibility.Visible;
+            }
+            DataContext = list;
+            // The check box starts from the caller's flag, but MonitorAllEnabled is worked out
+            // from the items, so the two can differ until a check-all command runs.
+            MonitorAllCheck.IsChecked = monitorAll;
+            // Raised after DataContext is replaced so bindings re-read values that depend on the
+            // new list.
+            OnPropertyChanged("MonitorAllEnabled");
+            OnPropertyChanged("MonitorAllSet");
         }
 
         /// <summary>
@@ -69,19 +104,40 @@ namespace VxNet2Events.Config
         }
 
         /// <summary>
-        /// Gets or sets a value indicating whether or not to monitor all events.
+        /// Sets IsMonitored on every item in the bound list, then refreshes the "all" flags.
+        /// </summary>
+        public StrongActionRelayCommand CheckAllCheckChangedCommand { get; set; }
+
+        /// <summary>
+        /// Clears IsMonitored on every item in the bound list, then refreshes the "all" flags.
+        /// </summary>
+        public StrongActionRelayCommand UnCheckCheckChangedCommand { get; set; }
+
+        /// <summary>
+        /// True when every item in the bound list is monitored. Enumerable.All returns true for an
+        /// empty list, so an empty list reads as "monitor all". Any other DataContext gives false.
         /// </summary>
         public bool MonitorAllEnabled
         {
             get
             {
-                return _monitorAllEnabled;
+                if (DataContext != null && DataContext is ObservableCollection<INet2ObjectModel>)
+                {
+                    var list = DataContext as ObservableCollection<INet2ObjectModel>;
+                    return list.All(o => o.IsMonitored);
+                }
+                else
+                {
+                    return false;
+                }
             }
+        }
 
-            set
+        public bool MonitorAllSet
+        {
+            get
             {
-                _monitorAllEnabled = value;
-                OnPropertyChanged();
+                return false;
             }
         }
 
@@ -108,6 +164,41 @@ namespace VxNet2Events.Config
             // The caller's member name becomes the property name; nothing is raised without
             // subscribers.
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>
+        /// Nothing here listens to changes on single items, so both notifications are raised by
+        /// hand once every item is updated.
+        /// </summary>
+        private void ExecuteCheckAllChecked()
+        {
+            if (DataContext != null && DataContext is ObservableCollection<INet2ObjectModel>)
+            {
+                var list = DataContext as ObservableCollection<INet2ObjectModel>;
+                foreach (var obj in list)
+                {
+                    obj.IsMonitored = true;
+                }
+            }
+            OnPropertyChanged("MonitorAllEnabled");
+            OnPropertyChanged("MonitorAllSet");
+        }
+
+        /// <summary>
+        /// After this MonitorAllEnabled is false, unless the list is empty.
+        /// </summary>
+        private void ExecuteCheckAllUnChecked()
+        {
+            if (DataContext != null && DataContext is ObservableCollection<INet2ObjectModel>)
+            {
+                var list = DataContext as ObservableCollection<INet2ObjectModel>;
+                foreach (var obj in list)
+                {
+                    obj.IsMonitored = false;
+                }
+            }
+            OnPropertyChanged("MonitorAllEnabled");
+            OnPropertyChanged("MonitorAllSet");
         }
     }
 }

@@ -17,10 +17,11 @@ using System.Windows;
 using VxNet2Events.Common;
 using VxNet2Events.Common.Properties;
 using VxSdkNet;
-using VxSdkNet.Results;
+using static VxSdkNet.Results;
 using Net2AcuModel = VxNet2Events.Common.Net2AcuModel;
 using System.Reflection;
 using Environment = System.Environment;
+using LogHelper = VxNet2Events.Common.LogHelper;
 
 namespace VxNet2Events.Config
 {
@@ -246,7 +247,7 @@ namespace VxNet2Events.Config
                 return null;
             };
 
-            LogHelper.Log.Info(string.Format(Resources.ClientVersionFormat, Helpers.GetVersion()));
+            LogHelper.Log.Info(string.Format(Common.Properties.Resources.ClientVersionFormat, Helpers.GetVersion()));
             _config = Helpers.ReadConfig();
             // Commands are created before InitializeComponent because their setters raise no
             // change notice, so XAML bindings must find them on first read.
@@ -351,7 +352,7 @@ namespace VxNet2Events.Config
                     var userDict = list.UsersDictionary();
                     if (!userDict.ContainsValue(Net2ServiceUsername))
                     {
-                        tempErrorMsg = Resources.UserNameNotFoundMessage;
+                        tempErrorMsg = Common.Properties.Resources.UserNameNotFoundMessage;
                     }
                     else
                     {
@@ -363,7 +364,7 @@ namespace VxNet2Events.Config
                             var appDispatcher = new ApplicationDispatcher(Application.Current.Dispatcher);
                             var dispatcherFactory = new SchedulerFactory(appDispatcher);
                             var message = new AutoDismissConfirmationDialog(
-                                new AutoDismissConfirmationViewModel(Resources.ConnSuccessMessage, "  ",
+                                new AutoDismissConfirmationViewModel(Common.Properties.Resources.ConnSuccessMessage, "  ",
                                     TimeSpan.FromSeconds(3), dispatcherFactory))
                             {
                                 Owner = Application.Current.MainWindow,
@@ -376,16 +377,16 @@ namespace VxNet2Events.Config
                         }
                         else
                         {
-                            tempErrorMsg = Resources.IncorrectPasswordMessage;
+                            tempErrorMsg = Common.Properties.Resources.IncorrectPasswordMessage;
                         }
                     }
                 }
             }
             // Each match of DetailsRegex becomes a space followed by its first captured group.
-            string detailedErrorMessage = Regex.Replace(_net2Client?.LastErrorMessage ?? tempErrorMsg, Resources.DetailsRegex, " $1");
+            string detailedErrorMessage = Regex.Replace(_net2Client?.LastErrorMessage ?? tempErrorMsg, Common.Properties.Resources.DetailsRegex, " $1");
 
-            var message2 = new ConfirmationDialog(new ConfirmationDialogViewModel(Resources.ConnFailedMessage, detailedErrorMessage, 600,
-                new DialogButtonModel(Resources.OkLabel))) { Owner = Application.Current.MainWindow, IsHeaderLineVisible = true, FooterHorizontalAlignment = HorizontalAlignment.Center };
+            var message2 = new ConfirmationDialog(new ConfirmationDialogViewModel(Common.Properties.Resources.ConnFailedMessage, detailedErrorMessage, 600,
+                new DialogButtonModel(Common.Properties.Resources.OkLabel))) { Owner = Application.Current.MainWindow, IsHeaderLineVisible = true, FooterHorizontalAlignment = HorizontalAlignment.Center };
             message2.ShowDialog();
             // A failed test leaves no client behind.
             _net2Client?.Dispose();
@@ -404,7 +405,7 @@ namespace VxNet2Events.Config
                 port = 443;
             }
             _vxSystem?.Dispose();
-            _vxSystem = new VXSystem(VxSystemIp, port, true, Resources.LicenseKey);
+            _vxSystem = new VXSystem(VxSystemIp, port, true, Common.Properties.Resources.LicenseKey);
             var result = _vxSystem.Login(VxUsername, VxPasswordBox.Password);
             switch (result)
             {
@@ -414,9 +415,9 @@ namespace VxNet2Events.Config
                     // dismiss; it shows the expiry in RFC1123 ("R") format.
                     if (result == Results.Value.GraceLicense)
                     {
-                        string msgWarning = string.Format(Resources.LicenseWarningFormat, _vxSystem.GraceLicenseExpirationTime.ToString("R"));
-                        var message = new ConfirmationDialog(new ConfirmationDialogViewModel(Resources.ConnSuccessMessage, msgWarning, 600,
-                            new DialogButtonModel(Resources.OkLabel)))
+                        string msgWarning = string.Format(Common.Properties.Resources.LicenseWarningFormat, _vxSystem.GraceLicenseExpirationTime.ToString("R"));
+                        var message = new ConfirmationDialog(new ConfirmationDialogViewModel(Common.Properties.Resources.ConnSuccessMessage, msgWarning, 600,
+                            new DialogButtonModel(Common.Properties.Resources.OkLabel)))
                         {
                             Owner = Application.Current.MainWindow,
                             IsHeaderLineVisible = true,
@@ -430,7 +431,7 @@ namespace VxNet2Events.Config
                         var appDispatcher = new ApplicationDispatcher(Application.Current.Dispatcher);
                         var dispatcherFactory = new SchedulerFactory(appDispatcher);
                         var message = new AutoDismissConfirmationDialog(
-                            new AutoDismissConfirmationViewModel(Resources.ConnSuccessMessage, "  ",
+                            new AutoDismissConfirmationViewModel(Common.Properties.Resources.ConnSuccessMessage, "  ",
                                 TimeSpan.FromSeconds(3), dispatcherFactory))
                         {
                             Owner = Application.Current.MainWindow,
@@ -448,10 +449,10 @@ namespace VxNet2Events.Config
                 case Results.Value.IncorrectResponseReceived:
                 case Results.Value.InsufficientCredentials:
                 default:
-                    string detailedErrorMessage = Regex.Replace(result.ToString(), Resources.DetailsRegex, " $1");
+                    string detailedErrorMessage = Regex.Replace(result.ToString(), Common.Properties.Resources.DetailsRegex, " $1");
 
-                    var message1 = new ConfirmationDialog(new ConfirmationDialogViewModel(Resources.ConnFailedMessage, detailedErrorMessage, 600,
-                        new DialogButtonModel(Resources.OkLabel)))
+                    var message1 = new ConfirmationDialog(new ConfirmationDialogViewModel(Common.Properties.Resources.ConnFailedMessage, detailedErrorMessage, 600,
+                        new DialogButtonModel(Common.Properties.Resources.OkLabel)))
                     {
                         Owner = Application.Current.MainWindow,
                         IsHeaderLineVisible = true,
@@ -488,15 +489,15 @@ namespace VxNet2Events.Config
                 // whatever button is pressed. Otherwise Cancel stops the edit and OK goes on with
                 // the cached list.
                 var showMsg = _masterDoorList.Count == 0 && _doorList.Count == 0;
-                var msg = Resources.EditExistingDoorsMessage;
+                var msg = Common.Properties.Resources.EditExistingDoorsMessage;
                 if (showMsg)
                 {
-                    msg = Resources.CheckSettingsMessage;
+                    msg = Common.Properties.Resources.CheckSettingsMessage;
                 }
                 var buttons = new List<DialogButtonModel>();
-                buttons.Add(new DialogButtonModel(Resources.CancelLabel) { CancelButton = true });
-                buttons.Add(new DialogButtonModel(Resources.OkLabel) { DefaultButton = true });
-                var confirmation = new ConfirmationDialog(new ConfirmationDialogViewModel(Resources.UnableToConnectMessage, msg, 500, buttons.ToArray()))
+                buttons.Add(new DialogButtonModel(Common.Properties.Resources.CancelLabel) { CancelButton = true });
+                buttons.Add(new DialogButtonModel(Common.Properties.Resources.OkLabel) { DefaultButton = true });
+                var confirmation = new ConfirmationDialog(new ConfirmationDialogViewModel(Common.Properties.Resources.UnableToConnectMessage, msg, 500, buttons.ToArray()))
                 { Owner = Application.Current.MainWindow, IsHeaderLineVisible = true, FooterHorizontalAlignment = HorizontalAlignment.Center };
                 var result = confirmation.ShowDialog();
                 if (showMsg || result != null && result == false)
@@ -588,8 +589,8 @@ namespace VxNet2Events.Config
                 if (!AreDoorsConfigured)
                 {
                     var message0 = new ConfirmationDialog(
-                        new ConfirmationDialogViewModel(Resources.ConfigSaveErrorMessage, Resources.NoDoorsErrorMessage, 600,
-                            new DialogButtonModel(Resources.OkLabel)))
+                        new ConfirmationDialogViewModel(Common.Properties.Resources.ConfigSaveErrorMessage, Common.Properties.Resources.NoDoorsErrorMessage, 600,
+                            new DialogButtonModel(Common.Properties.Resources.OkLabel)))
                     {
                         Owner = Application.Current.MainWindow,
                         IsHeaderLineVisible = true,
@@ -619,7 +620,7 @@ namespace VxNet2Events.Config
 
                 var appDispatcher = new ApplicationDispatcher(Application.Current.Dispatcher);
                 var dispatcherFactory = new SchedulerFactory(appDispatcher);
-                var message = new AutoDismissConfirmationDialog(new AutoDismissConfirmationViewModel(Resources.ConfigSavedMessage, string.Empty, TimeSpan.FromSeconds(1), dispatcherFactory)) { Owner = Application.Current.MainWindow, IsFooterLineVisible = false, Width = 210, IsHeaderLineVisible = false, HeaderPadding = new Thickness(5, 20, 0, 0), FooterContent = null};
+                var message = new AutoDismissConfirmationDialog(new AutoDismissConfirmationViewModel(Common.Properties.Resources.ConfigSavedMessage, string.Empty, TimeSpan.FromSeconds(1), dispatcherFactory)) { Owner = Application.Current.MainWindow, IsFooterLineVisible = false, Width = 210, IsHeaderLineVisible = false, HeaderPadding = new Thickness(5, 20, 0, 0), FooterContent = null};
                 // ShowDialog blocks until the dialog closes by itself after one second, so the
                 // service is told to reload only after the file is written.
                 message.ShowDialog();
@@ -628,8 +629,8 @@ namespace VxNet2Events.Config
             catch (Exception ex)
             {
                 var message = new ConfirmationDialog(
-                    new ConfirmationDialogViewModel(Resources.ConfigSaveErrorMessage, ex.Message, 600,
-                        new DialogButtonModel(Resources.OkLabel)))
+                    new ConfirmationDialogViewModel(Common.Properties.Resources.ConfigSaveErrorMessage, ex.Message, 600,
+                        new DialogButtonModel(Common.Properties.Resources.OkLabel)))
                 { Owner = Application.Current.MainWindow, IsHeaderLineVisible = true, FooterHorizontalAlignment = HorizontalAlignment.Center };
                 message.ShowDialog();
             }
@@ -637,7 +638,7 @@ namespace VxNet2Events.Config
 
         /// <summary>
         /// Uses the quiet connect; false means no connection and MasterDoorList left as it was. A
-        /// door starts monitored when a saved door has the same Id.
+        /// door starts monitored when a saved door has its address as Id.
         /// </summary>
         private bool GetNet2DoorList()
         {
@@ -653,7 +654,7 @@ namespace VxNet2Events.Config
             var doors = _net2Client.ViewDoors();
             foreach (var door in doors.DoorsList())
             {
-                var select = _config.SelectedDoors.Any(cfgDoor => cfgDoor.Id == door.Id);
+                var select = _config.SelectedDoors.Any(cfgDoor => cfgDoor.Id == door.Address);
                 var info = new Net2AcuModel() { Id = door.Address, Name = door.Name, IsMonitored = select };
                 Application.Current.Dispatcher.Invoke(() =>
                 {
