@@ -70,6 +70,23 @@ namespace VxNet2Events.Tests
         }
 
         [Fact]
+        public void MonitorAllPassesEveryDoorAndDefinedEventButNoUndefinedOne()
+        {
+            var config = Helpers.ReadConfig();
+            config.MonitorAllDoors = true;
+            config.MonitorAllEvents = true;
+            Helpers.WriteConfig(config);
+            // The config is shared by all handlers; a new one reads it again.
+            new EventHandler();
+            StartAndWaitForBaseline();
+
+            AddNet2Event(Event(2, 999, 1001) + Event(3, 102, 1002) + Event(4, 1, 1002));
+            WaitForVxEvent("access/granted");
+            var events = ReadVx().Tables["Events"].Rows.Cast<DataRow>().Select(row => row["SituationType"] + " " + row["Properties"]);
+            Assert.Equal(new[] { "net2/tamper_alarm access_point_id=1002;access_point_name=Door 1002", "access/granted access_point_id=1002;access_point_name=Door 1002" }, events);
+        }
+
+        [Fact]
         public void LosingTheNet2ServerAndGettingItBackAreReported()
         {
             StartAndWaitForBaseline();
@@ -107,12 +124,19 @@ namespace VxNet2Events.Tests
         }
 
         [Fact]
-        public void WrongVxPasswordStartsNothing()
+        public void WrongPasswordsStartNothing()
         {
             WriteConfig("wrong", 1001);
             new EventHandler().Start();
-
             Assert.Null(EventHandler.Net2Client);
+
+            var config = Helpers.ReadConfig();
+            config.VxServerInfo.Password = "vxpass";
+            config.Net2ServerInfo.Password = "wrong";
+            Helpers.WriteConfig(config);
+            new EventHandler().Start();
+            Assert.Null(EventHandler.Net2Client);
+
             var vx = ReadVx();
             Assert.Empty(vx.Tables["Situations"].Rows);
             Assert.Empty(vx.Tables["Events"].Rows);
@@ -134,10 +158,17 @@ namespace VxNet2Events.Tests
             Helpers.WriteConfig(config);
         }
 
+        /// <summary>
+        /// Written aside and moved into place, so that the poller never reads a half-written file
+        /// as a lost server.
+        /// </summary>
         private void WriteNet2()
         {
-            File.WriteAllText(_net2Path, "<Net2><Operators><UserId>1</UserId><Name>admin</Name><Password>net2pass</Password></Operators>" +
-                                         _net2Events + "</Net2>");
+            var temp = _net2Path + ".tmp";
+            File.WriteAllText(temp, "<Net2><Operators><UserId>1</UserId><Name>admin</Name><Password>net2pass</Password></Operators>" +
+                                    _net2Events + "</Net2>");
+            if (File.Exists(_net2Path)) File.Replace(temp, _net2Path, null);
+            else File.Move(temp, _net2Path);
         }
 
         private void AddNet2Event(string events)
