@@ -46,7 +46,7 @@ namespace Paxton.Net2.OemClientLibrary
         {
             var data = Read();
             var row = data?.Tables["Operators"].Select($"UserId = {userId}").FirstOrDefault();
-            return row != null && (string) row["Password"] == password ? row["Name"] as string : null;
+            return row != null && row["Password"] as string == password ? row["Name"] as string : null;
         }
 
         public DoorsView ViewDoors()
