@@ -284,14 +284,16 @@ namespace VxNet2Events.Config
         /// </summary>
         private static async void UpdateServiceConfig()
         {
+            ChannelFactory<IServiceMessenger> client = null;
             try
             {
-                var client = new ChannelFactory<IServiceMessenger>(new BasicHttpBinding(), "http://localhost/Service");
+                client = new ChannelFactory<IServiceMessenger>(new BasicHttpBinding(), "http://localhost/Service");
                 await Task.Run(() => { client.CreateChannel().UpdateConfig(); });
                 client.Close();
             }
             catch (Exception e)
             {
+                client?.Abort();
                 LogHelper.Log.Exception(e);
             }
         }
