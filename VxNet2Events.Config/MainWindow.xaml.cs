@@ -146,10 +146,10 @@ namespace VxNet2Events.Config
                 return _config?.Net2ServerInfo.Port.ToString();
             }
             set {
-                // If parsing fails, TryParse sets tempInt to 0, so non-numeric or out-of-range
+                // If parsing fails, TryParse gives 0, so non-numeric or out-of-range
                 // text stores port 0.
-                int.TryParse(value, out var tempInt);
-                _config.Net2ServerInfo.Port = tempInt;
+                int.TryParse(value, out var port);
+                _config.Net2ServerInfo.Port = port;
                 OnPropertyChanged();
             }
         }
@@ -211,10 +211,10 @@ namespace VxNet2Events.Config
                 return _config?.VxServerInfo.Port.ToString();
             }
             set {
-                // If parsing fails, TryParse sets tempInt to 0, so non-numeric or out-of-range
+                // If parsing fails, TryParse gives 0, so non-numeric or out-of-range
                 // text stores port 0.
-                int.TryParse(value, out var tempInt);
-                _config.VxServerInfo.Port = tempInt;
+                int.TryParse(value, out var port);
+                _config.VxServerInfo.Port = port;
                 OnPropertyChanged();
             }
         }
@@ -337,7 +337,7 @@ namespace VxNet2Events.Config
         {
             // Stays empty unless the operator is missing or the password fails. The client's
             // LastErrorMessage takes precedence over it below.
-            string tempErrorMsg = string.Empty;
+            string loginErrorMessage = string.Empty;
             var success = int.TryParse(Net2ServicePort, out var port);
             if (!success)
             {
@@ -354,7 +354,7 @@ namespace VxNet2Events.Config
                     var userDict = list.UsersDictionary();
                     if (!userDict.ContainsValue(Net2ServiceUsername))
                     {
-                        tempErrorMsg = Common.Properties.Resources.UserNameNotFoundMessage;
+                        loginErrorMessage = Common.Properties.Resources.UserNameNotFoundMessage;
                     }
                     else
                     {
@@ -379,17 +379,17 @@ namespace VxNet2Events.Config
                         }
                         else
                         {
-                            tempErrorMsg = Common.Properties.Resources.IncorrectPasswordMessage;
+                            loginErrorMessage = Common.Properties.Resources.IncorrectPasswordMessage;
                         }
                     }
                 }
             }
             // Each match of DetailsRegex becomes a space followed by its first captured group.
-            string detailedErrorMessage = Regex.Replace(_net2Client?.LastErrorMessage ?? tempErrorMsg, Common.Properties.Resources.DetailsRegex, " $1");
+            string detailedErrorMessage = Regex.Replace(_net2Client?.LastErrorMessage ?? loginErrorMessage, Common.Properties.Resources.DetailsRegex, " $1");
 
-            var message2 = new ConfirmationDialog(new ConfirmationDialogViewModel(Common.Properties.Resources.ConnFailedMessage, detailedErrorMessage, 600,
+            var failedMessage = new ConfirmationDialog(new ConfirmationDialogViewModel(Common.Properties.Resources.ConnFailedMessage, detailedErrorMessage, 600,
                 new DialogButtonModel(Common.Properties.Resources.OkLabel))) { Owner = Application.Current.MainWindow, IsHeaderLineVisible = true, FooterHorizontalAlignment = HorizontalAlignment.Center };
-            message2.ShowDialog();
+            failedMessage.ShowDialog();
             // A failed test leaves no client behind.
             _net2Client?.Dispose();
             _net2Client = null;
@@ -453,14 +453,14 @@ namespace VxNet2Events.Config
                 default:
                     string detailedErrorMessage = Regex.Replace(result.ToString(), Common.Properties.Resources.DetailsRegex, " $1");
 
-                    var message1 = new ConfirmationDialog(new ConfirmationDialogViewModel(Common.Properties.Resources.ConnFailedMessage, detailedErrorMessage, 600,
+                    var failedMessage = new ConfirmationDialog(new ConfirmationDialogViewModel(Common.Properties.Resources.ConnFailedMessage, detailedErrorMessage, 600,
                         new DialogButtonModel(Common.Properties.Resources.OkLabel)))
                     {
                         Owner = Application.Current.MainWindow,
                         IsHeaderLineVisible = true,
                         FooterHorizontalAlignment = HorizontalAlignment.Center
                     };
-                    message1.ShowDialog();
+                    failedMessage.ShowDialog();
                     _vxSystem?.Dispose();
                     _vxSystem = null;
                     break;
@@ -590,7 +590,7 @@ namespace VxNet2Events.Config
                 // touched.
                 if (!AreDoorsConfigured)
                 {
-                    var message0 = new ConfirmationDialog(
+                    var noDoorsMessage = new ConfirmationDialog(
                         new ConfirmationDialogViewModel(Common.Properties.Resources.ConfigSaveErrorMessage, Common.Properties.Resources.NoDoorsErrorMessage, 600,
                             new DialogButtonModel(Common.Properties.Resources.OkLabel)))
                     {
@@ -598,7 +598,7 @@ namespace VxNet2Events.Config
                         IsHeaderLineVisible = true,
                         FooterHorizontalAlignment = HorizontalAlignment.Center
                     };
-                    message0.ShowDialog();
+                    noDoorsMessage.ShowDialog();
                     return;
                 }
                 // Both selections are rebuilt from the current lists, so unticked entries drop out

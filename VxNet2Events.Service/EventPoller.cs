@@ -73,18 +73,18 @@ namespace VxNet2Events.Service
                 // that call returns no events, the id stays -1 and this step repeats next poll.
                 if (LastEventId == -1)
                 {
-                    var e = EventHandler.Net2Client?.ViewEvents(1, string.Format(Common.Properties.Resources.EventPollSqlQuery, LastEventId), Common.Properties.Resources.LastEventSqlSorting);
+                    var lastEventView = EventHandler.Net2Client?.ViewEvents(1, string.Format(Common.Properties.Resources.EventPollSqlQuery, LastEventId), Common.Properties.Resources.LastEventSqlSorting);
 
-                    if (e == null)
+                    if (lastEventView == null)
                     {
                         Common.LogHelper.Log.Debug("Event poll returned null");
 
                         return;
                     }
 
-                    if (e.EventsList().Count > 0)
+                    if (lastEventView.EventsList().Count > 0)
                     {
-                        LastEventId = e.EventsList().Last().Value.EventId;
+                        LastEventId = lastEventView.EventsList().Last().Value.EventId;
                     }
 
                     Common.LogHelper.Log.Debug($"LastEventId: {LastEventId}");
