@@ -121,9 +121,8 @@ namespace VxNet2Events.Config
         {
             get
             {
-                if (DataContext != null && DataContext is ObservableCollection<INet2ObjectModel>)
+                if (DataContext is ObservableCollection<INet2ObjectModel> list)
                 {
-                    var list = DataContext as ObservableCollection<INet2ObjectModel>;
                     return list.All(o => o.IsMonitored);
                 }
                 else
@@ -172,9 +171,8 @@ namespace VxNet2Events.Config
         /// </summary>
         private void ExecuteCheckAllChecked()
         {
-            if (DataContext != null && DataContext is ObservableCollection<INet2ObjectModel>)
+            if (DataContext is ObservableCollection<INet2ObjectModel> list)
             {
-                var list = DataContext as ObservableCollection<INet2ObjectModel>;
                 foreach (var obj in list)
                 {
                     obj.IsMonitored = true;
@@ -189,9 +187,8 @@ namespace VxNet2Events.Config
         /// </summary>
         private void ExecuteCheckAllUnChecked()
         {
-            if (DataContext != null && DataContext is ObservableCollection<INet2ObjectModel>)
+            if (DataContext is ObservableCollection<INet2ObjectModel> list)
             {
-                var list = DataContext as ObservableCollection<INet2ObjectModel>;
                 foreach (var obj in list)
                 {
                     obj.IsMonitored = false;

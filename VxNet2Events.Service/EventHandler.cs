@@ -212,7 +212,7 @@ namespace VxNet2Events.Service
             if (!SubscribeToNet2Events()) return;
 
             _poller = new EventPoller();
-            _poller?.Start();
+            _poller.Start();
         }
 
         internal void Stop()
